@@ -558,10 +558,9 @@ namespace VelleLix.Utilities.DomainFinder
 			}
 			else
 			{
-				m_threadRun.Suspend();
 				m_threadRun.Abort();
-				// AbortAll is given the full item count, not just the number queued.
-				Whois.AbortAll( lvwDomains.Items.Count );
+				// AbortAll is given the number queued, which is at most ten.
+				Whois.AbortAll( Math.Min( lvwDomains.Items.Count, 10 ) );
 				progressBar1.Value = 0;
 				bool b = true;
 				btnFillList.Enabled = b;
@@ -683,8 +682,13 @@ namespace VelleLix.Utilities.DomainFinder
 			Whois who;
 			// The array is sized for every listed item even though at most ten slots are filled.
 			ManualResetEvent[] arrResetEvents = new ManualResetEvent[lvwDomains.Items.Count];
-			progressBar1.Maximum = lvwDomains.Items.Count;
-			progressBar1.Value = 0;
+			// Controls are changed on the form's own thread, because Mono's drawing library breaks
+			// when another thread paints them at the same time.
+			BeginInvoke( new MethodInvoker( delegate
+			{
+				progressBar1.Maximum = lvwDomains.Items.Count;
+				progressBar1.Value = 0;
+			} ) );
 			int index = 0;
 			ManualResetEvent reset;
 			foreach( ListViewItem item in lvwDomains.Items )
@@ -703,23 +707,27 @@ namespace VelleLix.Utilities.DomainFinder
 					break;
 			}
 
-			Update();
+			BeginInvoke( new MethodInvoker( Update ) );
 			// wait for all threads to complete
 			for( int i=0; i<index; i++ )
 			{
 				// The waits run in queue order. The bar advances as each earlier item finishes,
 				// not in finishing order.
 				arrResetEvents[i].WaitOne();
-				progressBar1.Value = i + 1;
+				int done = i + 1;
+				BeginInvoke( new MethodInvoker( delegate { progressBar1.Value = done; } ) );
 			}
-			progressBar1.Value = 0;
-			bool b = true;
-			btnFillList.Enabled = b;
-			mFile.Enabled = b;
-			mHelpMain.Enabled = b;
-			txtRules.Enabled = b;
-			lvwDomains.Enabled = b;
-			btnRun.Text = "&Search List";
+			BeginInvoke( new MethodInvoker( delegate
+			{
+				progressBar1.Value = 0;
+				bool b = true;
+				btnFillList.Enabled = b;
+				mFile.Enabled = b;
+				mHelpMain.Enabled = b;
+				txtRules.Enabled = b;
+				lvwDomains.Enabled = b;
+				btnRun.Text = "&Search List";
+			} ) );
 		}
 
 		private void DumpCache()
@@ -781,8 +789,8 @@ namespace VelleLix.Utilities.DomainFinder
 
 			// set the window text
 			string title = m_filepath;
-			// The window title shows only the file name after the last backslash.
-			int backslashidx = title.LastIndexOf( '\\' );
+			// The window title shows only the file name after the last directory separator.
+			int backslashidx = title.LastIndexOf( Path.DirectorySeparatorChar );
 			if ( backslashidx >= 0 )
 				title = title.Substring( backslashidx + 1 );
 			this.Text = title + " - " + Application.ProductName;
@@ -827,7 +835,7 @@ namespace VelleLix.Utilities.DomainFinder
 
 				// set the window text
 				string title = m_filepath;
-				int backslashidx = title.LastIndexOf( '\\' );
+				int backslashidx = title.LastIndexOf( Path.DirectorySeparatorChar );
 				if ( backslashidx >= 0 )
 					title = title.Substring( backslashidx + 1 );
 				this.Text = title + " - " + Application.ProductName;
@@ -850,7 +858,7 @@ namespace VelleLix.Utilities.DomainFinder
 
 				// set the window text
 				string title = m_filepath;
-				int backslashidx = title.LastIndexOf( '\\' );
+				int backslashidx = title.LastIndexOf( Path.DirectorySeparatorChar );
 				if ( backslashidx >= 0 )
 					title = title.Substring( backslashidx + 1 );
 				this.Text = title + " - " + Application.ProductName;
@@ -865,10 +873,10 @@ namespace VelleLix.Utilities.DomainFinder
 		{
 			string path = Application.ExecutablePath;
 			// The cache sits beside the executable, for example C:\Tools\DomainFinder.exe gives
-			// C:\Tools\cache.bin.
-			int lastBackslash = path.LastIndexOf("\\");
+			// C:\Tools\cache.bin, and /opt/tools/DomainFinder.exe gives /opt/tools/cache.bin.
+			int lastBackslash = path.LastIndexOf(Path.DirectorySeparatorChar);
 			path = path.Substring(0,lastBackslash);
-			path += "\\cache.bin";
+			path += Path.DirectorySeparatorChar + "cache.bin";
 			return path;
 		}
 

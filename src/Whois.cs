@@ -51,7 +51,6 @@ namespace VelleLix.Utilities.DomainFinder
 				m_aborting = true;
 				foreach (DictionaryEntry de in htThreads) {
 					Thread th = (Thread)(de.Value);
-					th.Suspend();
 					th.Abort();
 				}
 			}
@@ -111,11 +110,11 @@ namespace VelleLix.Utilities.DomainFinder
 			}
 			if (info == null) 
 			{
-				m_lvi.SubItems[1].Text = "ERR";
+				SetCell(1, "ERR");
 			}
 			else 
 			{
-				m_lvi.SubItems[1].Text = info.m_avail?"open":"";
+				SetCell(1, info.m_avail?"open":"");
 			}
 			
 			info   = Test(sWord + ".net");
@@ -125,13 +124,13 @@ namespace VelleLix.Utilities.DomainFinder
 			}
 			if (info == null) 
 			{
-				m_lvi.SubItems[2].Text = "ERR";
+				SetCell(2, "ERR");
 				// When .net fails, the age column is left unchanged.
 				return;
 			}
 			else 
 			{
-				m_lvi.SubItems[2].Text = info.m_avail?"open":"";
+				SetCell(2, info.m_avail?"open":"");
 			}
 
 			// Age comes from the .net answer only. For example, 30 hours gives "1 days 6 hours",
@@ -140,12 +139,19 @@ namespace VelleLix.Utilities.DomainFinder
 			int totdays = (int)Math.Floor(diff.TotalDays);
 			if (totdays > 0) 
 			{ 
-				m_lvi.SubItems[3].Text = totdays + " days " + diff.Hours + " hours";
+				SetCell(3, totdays + " days " + diff.Hours + " hours");
 			} 
 			else 
 			{
-				m_lvi.SubItems[3].Text = Math.Round(diff.TotalHours) + " hours";
+				SetCell(3, Math.Round(diff.TotalHours) + " hours");
 			}
+		}
+		// A cell is written on the list's own thread, because Mono's drawing library breaks when
+		// several threads lay out and paint the list at once.
+		private void SetCell(int col, string text)
+		{
+			ListViewItem.ListViewSubItem sub = m_lvi.SubItems[col];
+			m_lvi.ListView.BeginInvoke(new MethodInvoker(delegate { sub.Text = text; }));
 		}
 		public DomainInfo Test(string domain) 
 		{	
@@ -165,7 +171,7 @@ namespace VelleLix.Utilities.DomainFinder
 					return diCached;
 				}
 			}
-			const string server = "whois.internic.net";
+			string server = System.Configuration.ConfigurationManager.AppSettings["WhoisServer"];
 			const string exceptionmessage = "No match for"; 
 			TcpClient tcpc;
 			string resp;
