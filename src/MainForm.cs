@@ -487,6 +487,16 @@ namespace VelleLix.Utilities.DomainFinder
 
 		private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			if ( m_rulesChanged )
+			{
+				DialogResult res = MessageBox.Show( "You have made changes to the rules list.\r\n\r\nDo you want to save changes?", Application.ProductName, MessageBoxButtons.YesNoCancel );
+				// Cancel, or a cancelled save dialog, keeps the window open.
+				if ( res == DialogResult.Cancel || ( res == DialogResult.Yes && false == DoSave() ) )
+				{
+					e.Cancel = true;
+					return;
+				}
+			}
 			DumpCache();
 		}
 	
@@ -680,18 +690,21 @@ namespace VelleLix.Utilities.DomainFinder
 		private void ThreadedRunWhois()
 		{
 			Whois who;
-			// The array is sized for every listed item even though at most ten slots are filled.
-			ManualResetEvent[] arrResetEvents = new ManualResetEvent[lvwDomains.Items.Count];
-			// Controls are changed on the form's own thread, because Mono's drawing library breaks
-			// when another thread paints them at the same time.
-			BeginInvoke( new MethodInvoker( delegate
+			// Controls are read and changed on the form's own thread, because Mono's drawing library
+			// breaks when another thread paints them at the same time.
+			ListViewItem[] items = null;
+			Invoke( new MethodInvoker( delegate
 			{
+				items = new ListViewItem[lvwDomains.Items.Count];
+				lvwDomains.Items.CopyTo( items, 0 );
 				progressBar1.Maximum = lvwDomains.Items.Count;
 				progressBar1.Value = 0;
 			} ) );
+			// The array is sized for every listed item even though at most ten slots are filled.
+			ManualResetEvent[] arrResetEvents = new ManualResetEvent[items.Length];
 			int index = 0;
 			ManualResetEvent reset;
-			foreach( ListViewItem item in lvwDomains.Items )
+			foreach( ListViewItem item in items )
 			{
 				reset = new ManualResetEvent( false );
 				// Each lookup gets the synchronized wrapper of m_htCache because several pool
@@ -848,7 +861,8 @@ namespace VelleLix.Utilities.DomainFinder
 
 		private void LoadFile()
 		{
-			Stream fs = File.Open( m_filepath, FileMode.Open );
+			// A path that does not exist leaves the rules empty.
+			Stream fs = File.Exists( m_filepath ) ? File.Open( m_filepath, FileMode.Open ) : null;
 			if ( fs != null )
 			{
 				StreamReader sr = new StreamReader( fs );

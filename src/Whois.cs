@@ -89,12 +89,17 @@ namespace VelleLix.Utilities.DomainFinder
 				// AbortAll can reach every running one.
 				htThreads.Add(thCurrent.GetHashCode(), thCurrent);
 			}
-			// The event stays reset while this lookup runs and is set again when it ends.
+			// The event stays reset while this lookup runs and is set again when it ends, even when
+			// it throws or is aborted.
 			m_mre.Reset();			
-			Go();
-			m_mre.Set();
-			lock(SyncRoot) {
-				htThreads.Remove(thCurrent.GetHashCode());
+			try {
+				Go();
+			}
+			finally {
+				m_mre.Set();
+				lock(SyncRoot) {
+					htThreads.Remove(thCurrent.GetHashCode());
+				}
 			}
 		}
 
@@ -173,7 +178,7 @@ namespace VelleLix.Utilities.DomainFinder
 			}
 			string server = System.Configuration.ConfigurationManager.AppSettings["WhoisServer"];
 			const string exceptionmessage = "No match for"; 
-			TcpClient tcpc;
+			TcpClient tcpc = null;
 			string resp;
 			
 			string cmd = domain + "\r\n";
@@ -207,6 +212,7 @@ namespace VelleLix.Utilities.DomainFinder
 			catch (Exception e) 
 			{
 				stage = "ERR: " + stage + " (" + e.ToString() + ")";
+				if (tcpc != null) tcpc.Close();
 				return null;
 			}
 		}		

@@ -22,8 +22,17 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 			Menu( form, 0, 2 ).PerformClick();
 			Assert.AreEqual( "{foo, baz}", File.ReadAllText( path ) );
 
+			// closing with changed rules asks first: Cancel keeps the window, Yes saves
+			rules.Text = "{qux}";
+			WithModal( form.Close, Answer( "Cancel" ) );
+			Assert.IsFalse( form.IsDisposed );
+			WithModal( form.Close, Answer( "Yes" ) );
+			Assert.IsTrue( form.IsDisposed );
+			Assert.AreEqual( "{qux}", File.ReadAllText( path ) );
+
+			form = Open( path );
 			Menu( form, 0, 0 ).PerformClick();
-			Assert.AreEqual( "", rules.Text );
+			Assert.AreEqual( "", Get<TextBox>( form, "txtRules" ).Text );
 			Assert.AreEqual( "Untitled - Domain Finder", form.Text );
 			form.Close();
 			File.Delete( path );
@@ -35,20 +44,20 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 			MainForm form = Open();
 			Populate( form, "{shop}" );
 			Search( form );
-			Menu( form, 0, 5 ).PerformClick();
+			WithModal( Menu( form, 0, 5 ).PerformClick, Answer( "No" ) );
 			Assert.IsTrue( File.Exists( CachePath ) );
 
 			SetServer( "127.0.0.2" );
 			form = Open();
 			Populate( form, "{shop}" );
 			CollectionAssert.AreEqual( new string[]{ "open", "open", "0 hours" }, Row( Search( form ), "shop" ) );
-			form.Close();
+			CloseDiscarding( form );
 
 			File.WriteAllText( CachePath, "not a cache" );
 			form = Open();
 			Populate( form, "{shop}" );
 			CollectionAssert.AreEqual( new string[]{ "ERR", "ERR", "?" }, Row( Search( form ), "shop" ) );
-			form.Close();
+			CloseDiscarding( form );
 		}
 	}
 }

@@ -22,6 +22,8 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 		{
 			File.Delete( CachePath );
 			SetServer( "127.0.0.1" );
+			// a control touched from a worker thread throws, so the tests catch it
+			Control.CheckForIllegalCrossThreadCalls = true;
 		}
 
 		// Points Whois at another WHOIS host, as an edited config file would. Mono's RefreshSection
@@ -91,6 +93,23 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 			timer.Start();
 			act();
 			timer.Stop();
+		}
+
+		// clicks the button with this text on a message box
+		public static Action<Form> Answer( string text )
+		{
+			return delegate( Form box )
+			{
+				foreach ( Control control in box.Controls )
+					if ( control is Button && control.Text == text )
+						( (Button)control ).PerformClick();
+			};
+		}
+
+		// closes the form, answering No when it asks to save changed rules
+		public static void CloseDiscarding( MainForm form )
+		{
+			WithModal( form.Close, Answer( "No" ) );
 		}
 
 		public static void WaitFor( Func<bool> done )

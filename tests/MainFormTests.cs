@@ -22,7 +22,7 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 
 			Populate( form, "" );
 			Assert.IsFalse( Get<Button>( form, "btnRun" ).Enabled );
-			form.Close();
+			CloseDiscarding( form );
 		}
 
 		[Test]
@@ -37,7 +37,7 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 			CollectionAssert.AreEqual( new string[]{ "b", "c", "a" }, Names( list ) );
 			Raise( list, "OnColumnClick", new ColumnClickEventArgs( 0 ) );
 			CollectionAssert.AreEqual( new string[]{ "a", "b", "c" }, Names( list ) );
-			form.Close();
+			CloseDiscarding( form );
 		}
 
 		[Test]

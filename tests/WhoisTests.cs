@@ -25,7 +25,7 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 			CollectionAssert.AreEqual( new string[]{ "open", "", "0 hours" }, Row( list, "thedomainfinder" ) );
 			CollectionAssert.AreEqual( new string[]{ "?", "?", "?" }, Row( list, "thenamefinder" ) );
 			CollectionAssert.AreEqual( new string[]{ "?", "?", "?" }, Row( list, "thenamehunter" ) );
-			form.Close();
+			CloseDiscarding( form );
 		}
 
 		[Test]
@@ -44,7 +44,7 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 			ListView list = Search( form );
 			CollectionAssert.AreEqual( new string[]{ "open", "", "1 days 6 hours" }, Row( list, "shop" ) );
 			CollectionAssert.AreEqual( new string[]{ "ERR", "ERR", "?" }, Row( list, "old" ) );
-			form.Close();
+			CloseDiscarding( form );
 		}
 
 		[Test]
@@ -60,7 +60,7 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 			Raise( list, "OnDoubleClick", EventArgs.Empty );
 			Application.DoEvents();
 			CollectionAssert.AreEqual( new string[]{ "open", "open", "0 hours" }, Row( list, "shop" ) );
-			form.Close();
+			CloseDiscarding( form );
 		}
 
 		[Test, Timeout( 30000 )]
@@ -82,7 +82,7 @@ namespace VelleLix.Utilities.DomainFinder.Tests
 			Assert.IsTrue( Get<TextBox>( form, "txtRules" ).Enabled );
 			Assert.IsTrue( Get<Button>( form, "btnFillList" ).Enabled );
 			silent.Stop();
-			form.Close();
+			CloseDiscarding( form );
 		}
 	}
 }
