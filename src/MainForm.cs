@@ -803,9 +803,9 @@ namespace VelleLix.Utilities.DomainFinder
 			// set the window text
 			string title = m_filepath;
 			// The window title shows only the file name after the last directory separator.
-			int backslashidx = title.LastIndexOf( Path.DirectorySeparatorChar );
-			if ( backslashidx >= 0 )
-				title = title.Substring( backslashidx + 1 );
+			int separatoridx = title.LastIndexOf( Path.DirectorySeparatorChar );
+			if ( separatoridx >= 0 )
+				title = title.Substring( separatoridx + 1 );
 			this.Text = title + " - " + Application.ProductName;
 
 			return true;
@@ -848,9 +848,9 @@ namespace VelleLix.Utilities.DomainFinder
 
 				// set the window text
 				string title = m_filepath;
-				int backslashidx = title.LastIndexOf( Path.DirectorySeparatorChar );
-				if ( backslashidx >= 0 )
-					title = title.Substring( backslashidx + 1 );
+				int separatoridx = title.LastIndexOf( Path.DirectorySeparatorChar );
+				if ( separatoridx >= 0 )
+					title = title.Substring( separatoridx + 1 );
 				this.Text = title + " - " + Application.ProductName;
 
 				// The flag is cleared after setting txtRules.Text, because that assignment raises
@@ -872,9 +872,9 @@ namespace VelleLix.Utilities.DomainFinder
 
 				// set the window text
 				string title = m_filepath;
-				int backslashidx = title.LastIndexOf( Path.DirectorySeparatorChar );
-				if ( backslashidx >= 0 )
-					title = title.Substring( backslashidx + 1 );
+				int separatoridx = title.LastIndexOf( Path.DirectorySeparatorChar );
+				if ( separatoridx >= 0 )
+					title = title.Substring( separatoridx + 1 );
 				this.Text = title + " - " + Application.ProductName;
 				// This comes after loading the text for the same reason: the assignment has
 				// already set m_rulesChanged.
@@ -888,8 +888,8 @@ namespace VelleLix.Utilities.DomainFinder
 			string path = Application.ExecutablePath;
 			// The cache sits beside the executable, for example C:\Tools\DomainFinder.exe gives
 			// C:\Tools\cache.bin, and /opt/tools/DomainFinder.exe gives /opt/tools/cache.bin.
-			int lastBackslash = path.LastIndexOf(Path.DirectorySeparatorChar);
-			path = path.Substring(0,lastBackslash);
+			int lastSeparator = path.LastIndexOf(Path.DirectorySeparatorChar);
+			path = path.Substring(0,lastSeparator);
 			path += Path.DirectorySeparatorChar + "cache.bin";
 			return path;
 		}
