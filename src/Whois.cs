@@ -177,7 +177,7 @@ namespace VelleLix.Utilities.DomainFinder
 				}
 			}
 			string server = System.Configuration.ConfigurationManager.AppSettings["WhoisServer"];
-			const string exceptionmessage = "No match for"; 
+			const string nomatchtext = "No match for"; 
 			TcpClient tcpc = null;
 			string resp;
 			
@@ -200,8 +200,7 @@ namespace VelleLix.Utilities.DomainFinder
 				tcpc.Close();			
 				// The reply text marks a free name, so a reply containing "No match for" counts as
 				// open.
-				if (resp.IndexOf(exceptionmessage) != -1) { stage = "open"; } else { stage = ""; }			
-				bool bOpen = stage=="open";
+				bool bOpen = resp.IndexOf(nomatchtext) != -1;
 				
 				DomainInfo diNew = new DomainInfo(domain, bOpen, DateTime.Now);
 				// Add throws if the key is already present. That exception is caught below and the
